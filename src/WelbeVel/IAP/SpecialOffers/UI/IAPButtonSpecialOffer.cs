@@ -148,6 +148,7 @@ namespace WelbeVel.IAP.SpecialOffers.UI
                 // the regular product and the group price.
                 if (product == null || isSpecialOffer == false)
                 {
+                    IAPProduct = defaultProduct;
                     SetSpecialOfferInformation(false);
                     SetButtonInfo();
                     currentSpecialOffer = null;
