@@ -41,13 +41,16 @@ namespace UnityEngine
             Engine.objects.Add(this);
         }
 
-        /// <summary>Adds what the type's RequireComponent asks for first; on an active object the new behaviour wakes at once.</summary>
+        /// <summary>Adds what the type's RequireComponent asks for first; unset public strings are "", as serialised;
+        /// on an active object the new behaviour wakes at once.</summary>
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (GetComponent(require.type) == null)
                     AddComponent(require.type);
             Component component = (Component)Activator.CreateInstance(type);
+            foreach (FieldInfo field in type.GetFields().Where(f => f.FieldType == typeof(string) && f.GetValue(component) == null))
+                field.SetValue(component, "");
             component.gameObject = this;
             components.Add(component);
             if (activeSelf && component is MonoBehaviour behaviour)
