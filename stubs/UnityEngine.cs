@@ -1,6 +1,7 @@
 // Stand-in for the game engine (Unity): not the engine. It holds only what the project's scripts use:
 // objects and components with the engine's lifecycle, Text, Image, Sprite, UnityEvent, the inspector
-// attributes and Debug, and gives the host Engine.Frame (one frame of the player loop) and Engine.Unload.
+// attributes, Debug and the platform (Application.platform, which the host sets), and gives the host
+// Engine.Frame (one frame of the player loop) and Engine.Unload.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -147,6 +148,14 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
+    }
+
+    public enum RuntimePlatform { LinuxPlayer, IPhonePlayer }
+
+    /// <summary>The platform that the game runs on: the host says which.</summary>
+    public static class Application
+    {
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
     }
 
     public struct Rect { }

@@ -43,6 +43,7 @@ public class StoreScreenTests : IDisposable
     {
         Engine.Unload();
         FakeStore.Clear();
+        Application.platform = RuntimePlatform.LinuxPlayer;
     }
 
     static T Build<T>() where T : Component
@@ -103,15 +104,18 @@ public class StoreScreenTests : IDisposable
         Assert.Equal((active, interactable), (button.gameObject.activeSelf, button.GetComponent<UIButton>().Interactable));
     }
 
-    [Fact]
-    public void RestoreButtonRestoresWhatTheUserOwnsAndHidesItselfWithDisableIfNotIOS()
+    [Theory]
+    [InlineData(RuntimePlatform.LinuxPlayer, false)]
+    [InlineData(RuntimePlatform.IPhonePlayer, true)]
+    public void RestoreButtonRestoresWhatTheUserOwnsAndHidesItselfWithDisableIfNotIOS(RuntimePlatform platform, bool shownWithDisableIfNotIOS)
     {
+        Application.platform = platform;
         IAPButtonDefault product = Button<IAPButtonDefault>("no_ads", ButtonState.DisableObject);
         IAPButtonRestorePurchases restore = Make<UIButton>(_ => { }).gameObject.AddComponent<IAPButtonRestorePurchases>();
         restore.DisableIfNotIOS = false;
         IAPButtonRestorePurchases iosOnly = Make<UIButton>(_ => { }).gameObject.AddComponent<IAPButtonRestorePurchases>();
         Engine.Frame();
-        Assert.False(iosOnly.gameObject.activeSelf);
+        Assert.Equal(shownWithDisableIfNotIOS, iosOnly.gameObject.activeSelf);
 
         Click(restore);
         Assert.True(product.gameObject.activeSelf);

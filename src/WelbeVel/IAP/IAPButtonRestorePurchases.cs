@@ -28,9 +28,9 @@ namespace WelbeVel.IAP
                 Button.onClick.AddListener(OnPointerClick);
             }
 
-            if (DisableIfNotIOS)
+            if (DisableIfNotIOS && Application.platform != RuntimePlatform.IPhonePlayer)
             {
-                // With DisableIfNotIOS set, the button hides itself on every platform here, after
+                // With DisableIfNotIOS set, the button hides itself on every platform but iOS, after
                 // its click listener is attached.
                 gameObject.SetActive(false);
             }

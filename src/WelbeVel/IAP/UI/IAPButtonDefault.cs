@@ -44,6 +44,7 @@ namespace WelbeVel.IAP.UI
 
                 if (!IAPProduct.IsPurchased)
                 {
+                    IAPManager.Instance.OnPurchase.RemoveListener(OnProductPurchase);
                     IAPManager.Instance.OnPurchase.AddListener(OnProductPurchase);
                 }
             }
@@ -140,6 +141,7 @@ namespace WelbeVel.IAP.UI
             // The purchase listener is kept only while the product can still be bought.
             if (IsClickable)
             {
+                IAPManager.Instance.OnPurchase.RemoveListener(OnProductPurchase);
                 IAPManager.Instance.OnPurchase.AddListener(OnProductPurchase);
             }
             else

@@ -194,6 +194,7 @@ namespace WelbeVel.IAP.SpecialOffers.UI
 
             if (IsClickable)
             {
+                IAPManager.Instance.OnPurchase.RemoveListener(OnProductPurchase);
                 IAPManager.Instance.OnPurchase.AddListener(OnProductPurchase);
             }
             else

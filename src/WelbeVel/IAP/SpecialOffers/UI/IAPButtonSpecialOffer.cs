@@ -263,14 +263,16 @@ namespace WelbeVel.IAP.SpecialOffers.UI
 
             if (ButtonEnableState)
             {
-                // Each call with true adds another handler to every offer; OnEnable adds one as
-                // well, so the same offer may be handled more than once.
+                // Removed before it is added, so with OnEnable subscribing as well each offer still
+                // holds one handler of this button.
                 foreach (SpecialOfferBase offer in IAPManager.Instance.GetSpecialOffers())
                 {
+                    offer.OnNewOffer -= OnSpecialOffer;
                     offer.OnNewOffer += OnSpecialOffer;
                     OnSpecialOffer(offer, offer.IsSpecialOffer);
                 }
 
+                IAPManager.Instance.OnPurchase.RemoveListener(OnProductPurchase);
                 IAPManager.Instance.OnPurchase.AddListener(OnProductPurchase);
             }
             else
@@ -305,6 +307,7 @@ namespace WelbeVel.IAP.SpecialOffers.UI
                 {
                     foreach (SpecialOfferBase offer in offers)
                     {
+                        offer.OnNewOffer -= OnSpecialOffer;
                         offer.OnNewOffer += OnSpecialOffer;
 
                         //Invokes the on Special Offer Update
