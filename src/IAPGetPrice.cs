@@ -8,7 +8,7 @@ using WelbeVel.IAP.Products;
 
 public class IAPGetPrice : MonoBehaviour
 {
-    //Uses the IAPProuductsName Attribute to show all products in a dropdown menu
+    //Uses the IAPProductsName attribute to show all products in a dropdown menu
     [IAPProductsName]
     public string IAPProduct;
 
