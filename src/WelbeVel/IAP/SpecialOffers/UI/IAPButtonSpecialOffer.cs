@@ -59,7 +59,7 @@ namespace WelbeVel.IAP.SpecialOffers.UI
             if (IAPProduct != null)
             {
                 SetButtonInfo();
-                SetButtonState(!IAPProduct.IsPurchased && IAPProduct != null);
+                SetButtonState(!IAPProduct.IsPurchased);
             }
         }
         public override void SetProduct(IAPProduct product)
@@ -78,7 +78,7 @@ namespace WelbeVel.IAP.SpecialOffers.UI
             {
 
                 SetButtonInfo();
-                SetButtonState(!IAPProduct.IsPurchased && IAPProduct != null);
+                SetButtonState(!IAPProduct.IsPurchased);
             }
         }
 
@@ -93,7 +93,7 @@ namespace WelbeVel.IAP.SpecialOffers.UI
                     // The dearest product of the group serves as the crossed-out full price next
                     // to the discounted one.
                     DefaultProduct mostExpensiveIAPInGroup = GetMostExpensiveIAP(defaultProduct.ProductGroup);
-                    if (mostExpensiveIAPInGroup != null && DefaultPrice != null)
+                    if (mostExpensiveIAPInGroup != null)
                     {
                         mostExpensiveIAPInGroup.GetProductMetadata((meta) =>
                         {
@@ -170,7 +170,6 @@ namespace WelbeVel.IAP.SpecialOffers.UI
                 IAPProduct = product;
                 currentSpecialOffer = specialOffer;
                 SetSpecialOfferInformation(true);
-                currentSpecialOffer = specialOffer;
             }
 
         }
