@@ -195,7 +195,7 @@ namespace WelbeVel.IAP.SpecialOffers.UI
             // currentSpecialOffer must be set before this is called with true, otherwise
             // GetProduct throws.
             IAPProduct product = (isSpecialOffer == true) ? currentSpecialOffer.GetProduct() : this.defaultProduct;
-            DefaultProduct defaultProduct = (DefaultProduct)product;
+            DefaultProduct shownProduct = (DefaultProduct)product;
             if (isSpecialOffer == true)
             {
                 // As in the other button, the offer must be a DailyOffer for this cast to succeed.
@@ -203,13 +203,13 @@ namespace WelbeVel.IAP.SpecialOffers.UI
                     OfferEndTime = ((DailyOffer)currentSpecialOffer).GetEndTime();
 
                 //Set the Default Product Button Information and enable the Discount and Timer UI element
-                if (defaultProduct != null)
+                if (shownProduct != null)
                 {
-                    defaultProduct.GetProductMetadata(SetProductInfo);
+                    shownProduct.GetProductMetadata(SetProductInfo);
                     button.Interactable = !product.IsPurchased;
-                    if (Image != null && defaultProduct.Sprite != null)
+                    if (Image != null && shownProduct.Sprite != null)
                     {
-                        Image.sprite = defaultProduct.Sprite;
+                        Image.sprite = shownProduct.Sprite;
                     }
                 }
 
@@ -224,14 +224,14 @@ namespace WelbeVel.IAP.SpecialOffers.UI
             }
             else
             {
-                if (defaultProduct != null)
+                if (shownProduct != null)
                 {
                     // Uses the field, not the local, so the regular product's texts come back
                     // after an offer ends.
                     this.defaultProduct.GetProductMetadata(SetProductInfo);
-                    if (Image != null && defaultProduct.Sprite != null)
+                    if (Image != null && shownProduct.Sprite != null)
                     {
-                        Image.sprite = defaultProduct.Sprite;
+                        Image.sprite = shownProduct.Sprite;
                     }
                 }
             }
